@@ -3,8 +3,8 @@ using UnityEngine;
 namespace Vuforia
 {
     /// <summary>
-    /// Forwards Vuforia tracking changes to found/lost hooks; both hooks are empty here, so
-    /// tracking changes have no effect yet.
+    /// Forwards Vuforia tracking changes to found/lost hooks, which show or hide everything that
+    /// the target carries.
     /// </summary>
     public class CustomTrackableEventHandler : MonoBehaviour, ITrackableEventHandler
     {
@@ -64,11 +64,27 @@ namespace Vuforia
 
         private void OnTrackingFound()
         {
+            SetComponentsEnabled(true);
         }
     
 
         private void OnTrackingLost()
         {
+            SetComponentsEnabled(false);
+        }
+
+        // Inactive children are included, so nothing stays up or down when it is shown later.
+        private void SetComponentsEnabled(bool enabled)
+        {
+            foreach (Renderer component in GetComponentsInChildren<Renderer>(true))
+            {
+                component.enabled = enabled;
+            }
+
+            foreach (Collider component in GetComponentsInChildren<Collider>(true))
+            {
+                component.enabled = enabled;
+            }
         }
 
         #endregion
