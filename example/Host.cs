@@ -41,11 +41,11 @@ public class Host
                 case "wait": Wait(Number(words[1])); break;
                 case "quality":
                     CameraDevice.Instance.SetFrameQuality(Enum.Parse<ImageTargetBuilder.FrameQuality>("FRAME_QUALITY_" + words[1]));
-                    Wait(0f);
+                    Wait(2 * Engine.Step);
                     break;
                 case "track":
                     CameraDevice.Instance.SetTrackingStatus(Enum.Parse<TrackableBehaviour.Status>(words[1]));
-                    Wait(0f);
+                    Wait(2 * Engine.Step);
                     break;
                 case "show": Show(); break;
                 default: output.WriteLine("unknown command: " + words[0]); break;

@@ -86,6 +86,9 @@ public class StorageStateScript : State {
 
 	private void RemoveIcons()
 	{
+		// The old icons stay in the toggle group until they are destroyed at the end of the frame,
+		// so they are turned off first; otherwise the rebuilt list still reads as selected.
+		Deselect ();
 		content.sizeDelta = new Vector2 (0, 0);
 		List<GameObject> children = new List<GameObject>();
 		for (int i=0;i<content.childCount;i++) {
