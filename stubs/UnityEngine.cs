@@ -40,7 +40,7 @@ namespace UnityEngine
         }
 
         /// <summary>Ends the current scene at once and builds the named one, as at a start.</summary>
-        public static void LoadScene(string name)
+        static void LoadScene(string name)
         {
             foreach (GameObject go in objects.Where(o => o.transform.parent == null).ToArray())
                 DestroyNow(go);
@@ -291,9 +291,7 @@ namespace UnityEngine
         public Transform transform { get { return gameObject.transform; } }
         public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-        public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
-        public bool CompareTag(string tag) { return gameObject.CompareTag(tag); }
     }
 
     public class Behaviour : Component
@@ -404,8 +402,7 @@ namespace UnityEngine
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
         public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
         public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
-        public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
-        public Vector3 normalized { get { return this / magnitude; } }
+        public Vector3 normalized { get { return this / (float)Math.Sqrt(x * x + y * y + z * z); } }
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
         public static Vector3 operator *(Vector3 a, float f) { return new Vector3(a.x * f, a.y * f, a.z * f); }
@@ -666,8 +663,8 @@ namespace UnityEngine
     /// <summary>A pinhole camera at its transform, looking along the transform's forward.</summary>
     public class Camera : Behaviour
     {
-        public float fieldOfView = 60f;
-        public int backgroundColor = 0x808080;
+        const float FieldOfView = 60f;
+        const int BackgroundColor = 0x808080;
         public RenderTexture targetTexture;
 
         public static Camera main
@@ -680,14 +677,14 @@ namespace UnityEngine
             Vector3 forward = transform.forward;
             Vector3 right = Vector3.Cross(new Vector3(0f, 1f, 0f), forward).normalized;
             Vector3 up = Vector3.Cross(forward, right);
-            float scale = (float)Math.Tan(fieldOfView * Math.PI / 360.0) / (Screen.height / 2f);
+            float scale = (float)Math.Tan(FieldOfView * Math.PI / 360.0) / (Screen.height / 2f);
             return new Ray(transform.position, forward + right * ((point.x - Screen.width / 2f) * scale) + up * ((point.y - Screen.height / 2f) * scale));
         }
 
-        /// <summary>Stands in for the renderer: the target is filled with the background colour.</summary>
+        /// <summary>Stands in for the renderer: the target is filled with a plain grey.</summary>
         public void Render()
         {
-            if (targetTexture != null) Array.Fill(targetTexture.pixels, backgroundColor);
+            if (targetTexture != null) Array.Fill(targetTexture.pixels, BackgroundColor);
         }
     }
 }
