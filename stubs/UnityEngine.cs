@@ -71,7 +71,6 @@ namespace UnityEngine
                 if (c.wait is WaitForEndOfFrame) Resume(c);
             foreach (Object o in destroyQueue.ToArray()) DestroyNow(o);
             destroyQueue.Clear();
-            Input.SetFrame(false, Input.held, false, Input.mousePosition);
         }
 
         static IEnumerable<MonoBehaviour> Running()
@@ -441,8 +440,7 @@ namespace UnityEngine
 
     public static class Input
     {
-        static bool down, up;
-        internal static bool held;
+        static bool down, held, up;
         static KeyCode key;
 
         public static Vector3 mousePosition { get; private set; }
