@@ -46,15 +46,16 @@ public class BlockBuilder {
         BlockMeshScript blockMeshScript = cube.AddComponent<BlockMeshScript>();
         blockMeshScript.SetTwoSided (isTwoSided);
         blockMeshScript.SetTransparent (isTransparent);
-        // The mask is read before this cube enters the grid, so the cube never counts itself as a
-        // neighbour.
-        blockMeshScript.SetNeighbours (AddToNeighbours (x, y, z, isTransparent));
 
-        // An occupied cell makes this return null and the new object is destroyed.
+        // An occupied cell makes this return null and the new object is destroyed, before any
+        // neighbour is told of it.
         if (!SetGrid (x, y, z, blockMeshScript)) {
             Object.Destroy (cube);
             return null;
         }
+
+        // The mask reads only the six cells around, so the cube never counts itself as a neighbour.
+        blockMeshScript.SetNeighbours (AddToNeighbours (x, y, z, isTransparent));
 
         blocks.Add (blockMeshScript);
 

@@ -140,8 +140,12 @@ public class BuildState : State {
 
 	private void HandleDownTouch ()
 	{
-		if (Input.GetMouseButtonDown (0) && !IsMouseOverGUI()) {
+		// Every press restarts the hold timer, also one that starts on a button and slides off it.
+		if (Input.GetMouseButtonDown (0)) {
 			totalTimeTouchPressed = 0f;
+		}
+
+		if (Input.GetMouseButtonDown (0) && !IsMouseOverGUI()) {
 			shouldCreateBlockWhenReleased = true;
 
 			if (crossHair.activeSelf) {

@@ -143,8 +143,8 @@ public class StorageStateScript : State {
 		if (file == string.Empty) { // if no file is selected then just create a new one
 			file = string.Format("BlockBuilder_Save_{0}.cub", 
 				System.DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss"));
-			SaveToFile(file);
-			SetAsSaved();
+			if (SaveToFile(file))
+				SetAsSaved();
 		} else {
 			confirmationDialog.Confirm("Overwrite file?", OnSaveConfirm);
 		}
@@ -156,15 +156,16 @@ public class StorageStateScript : State {
 			// The selection is read again at confirmation time, so it must not change while the
 			// dialog is open.
 			string file = GetSelectedFile ();
-			SaveToFile (file);
-			SetAsSaved ();
+			if (SaveToFile (file))
+				SetAsSaved ();
 		}
 	}
 
-	private void SaveToFile(string filename)
+	private bool SaveToFile(string filename)
 	{
-		SaveData (filename);
+		bool saved = SaveData (filename);
 		ReadSaveFolder ();
+		return saved;
 	}
 
 	private void SetAsSaved()
@@ -190,17 +191,20 @@ public class StorageStateScript : State {
 
 		string file = GetSelectedFile ();
 
-		LoadFromFile (file);
-		SetAsSaved();
-		SetState (StateManager.BuildState);
+		// A file that fails to read leaves the model unsaved and this screen open.
+		if (LoadFromFile (file)) {
+			SetAsSaved();
+			SetState (StateManager.BuildState);
+		}
 
 		loadingMessage.enabled = false;
 	}
 
-	private void LoadFromFile(string filename)
+	private bool LoadFromFile(string filename)
 	{
-		LoadData (filename);
+		bool loaded = LoadData (filename);
 		Deselect ();
+		return loaded;
 	}
 
 	public void OnDeleteButton()
@@ -236,14 +240,15 @@ public class StorageStateScript : State {
 	 * double: y
 	 * double: z
 	 * int: material
+	 * Returns false when the file could not be written.
 	 */
-	private void SaveData(string filename)
+	private bool SaveData(string filename)
 	{
         try
         {
             // FileMode.Create truncates an existing file, so an overwrite leaves no trailing
             // cubes.
-            BinaryWriter writer = new BinaryWriter(File.Open(Application.persistentDataPath + "/" + filename, FileMode.Create));
+            using BinaryWriter writer = new BinaryWriter(File.Open(Application.persistentDataPath + "/" + filename, FileMode.Create));
             Texture2D texture = worldScript.GetLatestScreenshot();
             byte[] textureData = texture.EncodeToPNG();
             // The length prefix lets readers skip the thumbnail without decoding it.
@@ -262,9 +267,11 @@ public class StorageStateScript : State {
 
             writer.Close();
             Debug.Log("saved to: " + Application.persistentDataPath + "/" + filename);
+            return true;
         }
         catch
         {
+            return false;
         }
 	}
 
@@ -272,7 +279,7 @@ public class StorageStateScript : State {
     {
         try
         {
-            BinaryReader reader = new BinaryReader(File.Open(Application.persistentDataPath + "/" + filename, FileMode.Open));
+            using BinaryReader reader = new BinaryReader(File.Open(Application.persistentDataPath + "/" + filename, FileMode.Open));
             // Reads only the thumbnail prefix; a missing or damaged file yields a blank 128x128
             // texture.
             int textureDataLength = reader.ReadInt32();
@@ -289,18 +296,21 @@ public class StorageStateScript : State {
         }
     }
 
-	private void LoadData(string filename)
+	/// <summary>
+	/// Returns false only when a file that exists fails to read.
+	/// </summary>
+	private bool LoadData(string filename)
 	{
 		filename = Application.persistentDataPath + "/" + filename;
 		if (!File.Exists (filename)) {
-			return;
+			return true;
 		}
 		// The scene is cleared only when the file exists, but before parsing, so a bad file leaves
 		// an empty scene.
 		worldScript.Clear (true);
         try
         {
-            BinaryReader reader = new BinaryReader(File.Open(filename, FileMode.Open));
+            using BinaryReader reader = new BinaryReader(File.Open(filename, FileMode.Open));
             int textureDataLength = reader.ReadInt32();
             byte[] textureData = reader.ReadBytes(textureDataLength);
             Texture2D texture = new Texture2D(128, 128);
@@ -325,9 +335,11 @@ public class StorageStateScript : State {
 
             // Cubes were added without screenshots, so the thumbnail is refreshed once here.
             worldScript.UpdateScreenshot();
+            return true;
         }
         catch
         {
+            return false;
         }
 	}
 

@@ -159,7 +159,7 @@ public class WorldScript : MonoBehaviour
 	{
 		// Reading pixels is only valid once the frame has finished rendering.
 		yield return new WaitForEndOfFrame();
-		latestScreenshot = GetSnapshot (128, 128);
+		SetLatestScreenshot (GetSnapshot (128, 128));
 	}
 
     public Texture2D GetLatestScreenshot()
@@ -174,8 +174,14 @@ public class WorldScript : MonoBehaviour
         return latestScreenshot;
     }
 
+    /// <summary>
+    /// The screenshot replaced is held nowhere else, so it is destroyed.
+    /// </summary>
     public void SetLatestScreenshot (Texture2D screenshot)
     {
+        if (latestScreenshot != null) {
+            Destroy (latestScreenshot);
+        }
         latestScreenshot = screenshot;
     }
 

@@ -124,10 +124,12 @@ public class JobTests
             game.Run("tap 640 360");
             Assert.Null(Game.Active("CrossHair"));
             Assert.Equal(12, Game.Triangles(0, 0));
+            Texture2D thumbnail = Game.World.GetLatestScreenshot();
             game.Run("tap 684 360", "tap 640 360");
             Assert.Equal(10, Game.Triangles(1, 0));
             Assert.Equal(10, Game.Triangles(0, -1));
             Assert.Equal(8, Game.Triangles(0, 0));
+            Assert.True(thumbnail == null, "each new thumbnail releases the one before");
             game.Run("press MaterialButton 3", "tap 596 360");
             Assert.Equal(12, Game.Triangles(-1, 0));
             Assert.Equal(8, Game.Triangles(0, 0));
@@ -170,6 +172,12 @@ public class JobTests
             game.Run("press Yes");
             Assert.Empty(game.Saves);
             Assert.Null(Game.Active("FileIcon"));
+        }
+        using (var game = Game.Building()) {
+            // A save that the storage can't take (it is full) leaves the model unsaved.
+            File.CreateSymbolicLink(Path.Combine(game.Folder, "persistent", "full.cub"), "/dev/full");
+            game.Run("tap 640 360", "press Menu", "press Files", "press FileIcon", "press Save", "press Yes");
+            Assert.False(Game.World.IsSaved());
         }
     }
 
