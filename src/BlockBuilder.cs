@@ -38,9 +38,9 @@ public class BlockBuilder {
     public GameObject CreateCube (Vector3 position, bool isTwoSided, bool isTransparent) {
         // The 0.1-cell bias absorbs float error below a cell boundary: x = 0.0999 gives 1.998 +
         // 0.1 = 2.098, so cell 2 rather than 1.
-        int x = Mathf.FloorToInt (0.1f + position.x / 0.05f);
-        int y = Mathf.FloorToInt (0.1f + position.y / 0.05f);
-        int z = Mathf.FloorToInt (0.1f + position.z / 0.05f);
+        int x = Mathf.FloorToInt (0.1f + position.x / WorldScript.UNITSIZE);
+        int y = Mathf.FloorToInt (0.1f + position.y / WorldScript.UNITSIZE);
+        int z = Mathf.FloorToInt (0.1f + position.z / WorldScript.UNITSIZE);
 
         GameObject cube = new GameObject ();
         BlockMeshScript blockMeshScript = cube.AddComponent<BlockMeshScript>();
@@ -218,9 +218,9 @@ public class BlockBuilder {
     public void DestroyCube (BlockMeshScript cube, Vector3 position) {
         blocks.Remove (cube);
 
-        int x = Mathf.FloorToInt (0.1f + position.x / 0.05f);
-        int y = Mathf.FloorToInt (0.1f + position.y / 0.05f);
-        int z = Mathf.FloorToInt (0.1f + position.z / 0.05f);
+        int x = Mathf.FloorToInt (0.1f + position.x / WorldScript.UNITSIZE);
+        int y = Mathf.FloorToInt (0.1f + position.y / WorldScript.UNITSIZE);
+        int z = Mathf.FloorToInt (0.1f + position.z / WorldScript.UNITSIZE);
 
         RemoveFromNeighbours (x, y, z);
 
