@@ -16,8 +16,7 @@ public class AdScript : MonoBehaviour {
         text.text = "LoaDIng aDS..";
 
         // wait until the advertisement library is initialized and an ad is ready..
-        while (!Advertisement.                isInitialized ||
-               !Advertisement.IsReady()       )
+        while (!Advertisement.isInitialized || !Advertisement.IsReady())
             yield return new WaitForSeconds(0.5f);
 
         // clear the text, show the advertisement video..

@@ -217,7 +217,6 @@ public class BuildState : State {
 
 	private Vector2 GetCrossHairPosition()
 	{
-		Vector2 position = Input.mousePosition;
-		return position;
+		return Input.mousePosition;
 	}
 }

@@ -98,9 +98,9 @@ public class WorldScript : MonoBehaviour
 		int gridX = Mathf.FloorToInt(0.1f + position.x / UNITSIZE);
 		// Height is folded into the second grid axis, matching GetShadowPosition, which shifts the
 		// shadow along z by the cube's height.
-		int gridY = Mathf.FloorToInt(0.1f + (position.z + position.y)/ UNITSIZE);
+		int gridZ = Mathf.FloorToInt(0.1f + (position.z + position.y)/ UNITSIZE);
 
-		GameObject shadow = blockBuilder.AddShadow (gridX, gridY);
+		GameObject shadow = blockBuilder.AddShadow (gridX, gridZ);
 		if (shadow != null) {
 			shadow.transform.parent = transform;
 			shadow.transform.localScale = new Vector3 (WorldScript.UNITSIZE, WorldScript.UNITSIZE, WorldScript.UNITSIZE);
@@ -211,9 +211,9 @@ public class WorldScript : MonoBehaviour
 		Vector3 shadowPosition = GetShadowPosition (position);
 
 		int gridX = Mathf.FloorToInt(0.1f + position.x / UNITSIZE);
-		int gridY = Mathf.FloorToInt(0.1f + (position.z + position.y) / UNITSIZE);
+		int gridZ = Mathf.FloorToInt(0.1f + (position.z + position.y) / UNITSIZE);
 
-		blockBuilder.RemoveShadow (gridX, gridY);
+		blockBuilder.RemoveShadow (gridX, gridZ);
 
 		isSaved = false;
 		isChanged = true;
@@ -225,13 +225,11 @@ public class WorldScript : MonoBehaviour
         // The camera's target is restored right after rendering so the live view keeps drawing to
         // the screen.
         RenderTexture prevRenderTexture = camera.targetTexture;
-        int resWidth = width;
-        int resHeight = height;
-        RenderTexture rt = new RenderTexture(resWidth, resHeight, 24);
+        RenderTexture rt = new RenderTexture(width, height, 24);
         camera.targetTexture = rt;
         camera.Render();
         camera.targetTexture = prevRenderTexture;
-        Texture2D screenShot = new Texture2D(resWidth, resHeight, TextureFormat.RGB24, false);
+        Texture2D screenShot = new Texture2D(width, height, TextureFormat.RGB24, false);
         RenderTexture.active = rt;
         // Copies from RenderTexture.active, so rt must be made active before this call.
         screenShot.ReadPixels(new Rect(0, 0, rt.width, rt.height), 0, 0);
