@@ -39,9 +39,9 @@ public class BuildState : State {
 		materialSelectButtons = new GameObject[materialBrushes.Length];
 		for (int i=0;i<materialBrushes.Length;i++)
 		{
-			GameObject newMaterialSelectButtonPrefab = GameObject.Instantiate (materialSelectButtonPrefab);
+			GameObject newMaterialSelectButton = GameObject.Instantiate (materialSelectButtonPrefab);
 
-			RectTransform rectTransform = newMaterialSelectButtonPrefab.GetComponent<RectTransform> ();
+			RectTransform rectTransform = newMaterialSelectButton.GetComponent<RectTransform> ();
 			rectTransform.SetParent (GetComponent<RectTransform> (), false);
 			rectTransform.anchorMin = new Vector2 (0.5f, 0f);
 			rectTransform.anchorMax = new Vector2 (0.5f, 0f);
@@ -50,12 +50,12 @@ public class BuildState : State {
 			// Copied per iteration so each listener captures its own index rather than the final
 			// loop value.
 			int materialIndex = i;
-			newMaterialSelectButtonPrefab.GetComponent<Button>().onClick.AddListener(() => { SelectMaterial(materialIndex); });
+			newMaterialSelectButton.GetComponent<Button>().onClick.AddListener(() => { SelectMaterial(materialIndex); });
 
 			GameObject imageView = rectTransform.GetChild (0).gameObject;
 			Image image = imageView.GetComponent<Image> ();
 			image.sprite = Sprite.Create (materialBrushes [i], new Rect (0, 0, materialBrushes [i].width, materialBrushes [i].height), Vector2.zero);
-			materialSelectButtons [i] = newMaterialSelectButtonPrefab;
+			materialSelectButtons [i] = newMaterialSelectButton;
 		}
 
 		selectedMaterialMarker = GameObject.Instantiate (selectionPrefab);

@@ -25,8 +25,8 @@ public class FindTargetState : State {
 			return;
 
 		// Two animation frames per second, wrapping over however many sprites the set has.
-		int animationInterval = Mathf.FloorToInt (Time.time * 2f) % frames.Length;
-		buttonImage.sprite = frames [animationInterval];
+		int animationFrame = Mathf.FloorToInt (Time.time * 2f) % frames.Length;
+		buttonImage.sprite = frames [animationFrame];
 	}
 
 	public void OnCaptureButtonClick()
